@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using Xamarin.Forms;
+using RestClient.Client;
+
+
+namespace projet11.Views
+{
+    public partial class Gps : ContentPage
+    {        public Position positionme;
+
+
+        GenericRestClient<Station> rest = new GenericRestClient<Station>();
+
+        public Gps()
+        {
+
+            InitializeComponent();
+
+
+
+        }
+
+        /// <summary>
+        /// Fetches every station on each appearance and replaces the list source. No distance
+        /// filter is applied here.
+        /// </summary>
+        protected override async void OnAppearing()
+        {
+            base.OnAppearing();
+
+            List<Station> gps = await rest.GetAsync();
+
+
+
+            MainListView.ItemsSource = gps;
+
+
+
+
+        }
+
+    }
+}
