@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 using projet11.Helpers;
 using Plugin.DeviceInfo;
@@ -70,89 +71,99 @@ namespace projet11
             var id = id3.ToString();
 
 
-            List<Client> alllist = await rest.GetAsync();
-
-            
-            
-            // If several clients have the stored key, the last match's ClientId is used.
-            foreach (Client item in alllist)
+            try
             {
+                List<Client> alllist = await rest.GetAsync();
 
-
-                if (item.key1.ToString() == id1)
+            
+            
+                // If several clients have the stored key, the last match's ClientId is used.
+                foreach (Client item in alllist)
                 {
-                    i = i + 1;
-                    idme = item.ClientId;
+
+
+                    if (item.key1.ToString() == id1)
+                    {
+                        i = i + 1;
+                        idme = item.ClientId;
+                    }
+
+
                 }
 
 
-            }
 
 
 
 
+                Position locat = new Position();
 
+                // The form is hidden before waiting on the GPS fix, which can take a while.
+                grid2.IsVisible = false;
+                Grid3.IsVisible = false;
 
-            Position locat = new Position();
-
-            // The form is hidden before waiting on the GPS fix, which can take a while.
-            grid2.IsVisible = false;
-            Grid3.IsVisible = false;
-
-            var locator = Plugin.Geolocator.CrossGeolocator.Current;
-            locator.DesiredAccuracy = 30;
-            var positionme = positionme2;
-            // Waits up to 100000 ms for a fix at the 30 m accuracy asked for above.
-            var position = await locator.GetPositionAsync(100000);
-            positionme2 = position;
-
-
-
-            double l1 = positionme2.Latitude;
-            double l2 = positionme2.Longitude;
+                var locator = Plugin.Geolocator.CrossGeolocator.Current;
+                locator.DesiredAccuracy = 30;
+                var positionme = positionme2;
+                // Waits up to 100000 ms for a fix at the 30 m accuracy asked for above.
+                var position = await locator.GetPositionAsync(100000);
+                positionme2 = position;
 
 
 
-            locat.UserId = idme;
-            locat.Long = l1.ToString();
-            locat.Lat = l2.ToString();
-
-            // Time and Date both get the same local timestamp. The map page filters on Date.
-            DateTime x = (DateTime.Now);
-            locat.Time = x;
-            locat.Date = x;
-
-            int b;
-            // TryParse leaves b at 0 for empty or non-numeric text, so such input falls into the
-            // rejection branch.
-            int.TryParse(numberbuspost.Text, out b);
-            if (b == 514)
-            {
-                locat.BusId = 1;
-                await rest2.PostAsync(locat);
-                numberbuspost.Placeholder = " Number of Bus";
+                double l1 = positionme2.Latitude;
+                double l2 = positionme2.Longitude;
 
 
 
-            }
-            else if (b == 527)
-            {
-                locat.BusId = 3;
-                await rest2.PostAsync(locat);
-                numberbuspost.Placeholder = " Number of Bus";
+                locat.UserId = idme;
+                locat.Long = l1.ToString(CultureInfo.InvariantCulture);
+                locat.Lat = l2.ToString(CultureInfo.InvariantCulture);
 
-            }
-            else
-            {
+                // Time and Date both get the same local timestamp. The map page filters on Date.
+                DateTime x = (DateTime.Now);
+                locat.Time = x;
+                locat.Date = x;
+
+                int b;
+                // TryParse leaves b at 0 for empty or non-numeric text, so such input falls into the
+                // rejection branch.
+                int.TryParse(numberbuspost.Text, out b);
+                if (b == 514)
+                {
+                    locat.BusId = 1;
+                    await rest2.PostAsync(locat);
+                    numberbuspost.Placeholder = " Number of Bus";
+
+
+
+                }
+                else if (b == 527)
+                {
+                    locat.BusId = 3;
+                    await rest2.PostAsync(locat);
+                    numberbuspost.Placeholder = " Number of Bus";
+
+                }
+                else
+                {
                 
+                    grid2.IsVisible = true;
+                    Grid3.IsVisible = true;
+                    // The message is shown as the placeholder, which is visible because Text is
+                    // cleared below.
+                    numberbuspost.Placeholder = "Alert Number non Valid";
+                }
+                    // Cleared on every path so the next entry starts empty.
+                    numberbuspost.Text = "";
+            }
+            catch(Exception)
+            {
+                // The GPS or the connection failed: the form comes back with the number kept.
                 grid2.IsVisible = true;
                 Grid3.IsVisible = true;
-                // The message is shown as the placeholder, which is visible because Text is
-                // cleared below.
-                numberbuspost.Placeholder = "Alert Number non Valid";
+                await DisplayAlert("Warning","GPS,Connexion","Cancel");
             }
-                // Cleared on every path so the next entry starts empty.
-                numberbuspost.Text = "";
         }
 
 

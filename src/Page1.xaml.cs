@@ -63,6 +63,8 @@ namespace projet11
             }
             catch(Exception e)
             {
+                // The client list is unknown, so no client is posted: it could be a duplicate.
+                i = -1;
                 await DisplayAlert("Warning","GPS,Connexion","Cnacel");
             }
 

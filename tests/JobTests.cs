@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using projet11;
 using projet11.Helpers;
 using projet11.Views;
@@ -10,7 +12,8 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test runs the app on the phone stand-in against a server stand-in of its own, with a new
-// settings file and a GPS fix near the data file's stations Barcelone and Passage (Ariana is far).
+// settings file, a GPS fix near the data file's stations Barcelone and Passage (Ariana is far) and a
+// culture with a decimal comma.
 public class JobTests
 {
     static int port = 5180;
@@ -23,6 +26,7 @@ public class JobTests
         Environment.SetEnvironmentVariable("PROJET11_SETTINGS", Path.GetTempFileName());
         Environment.SetEnvironmentVariable("PROJET11_GPS", "36.8,10.18");
         Environment.SetEnvironmentVariable("Logging__LogLevel__Default", "Warning");
+        CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
         var server = Assembly.Load("Server").EntryPoint!;
         new Thread(() => server.Invoke(null, [new[] { url }])) { IsBackground = true }.Start();
         for (var tries = 0; tries < 100 && !Task.Run(() => new HttpClient().GetAsync(url + "/api/Buses")).ContinueWith(t => t.IsCompletedSuccessfully).Result; tries++)
@@ -57,11 +61,26 @@ public class JobTests
     }
 
     [Fact]
-    public void StartWithTheServerDownWarns()
+    public void WithTheServerDownOrNoGpsFixEveryPageWarnsAndNothingCrashes()
     {
+        var api = Environment.GetEnvironmentVariable("PROJET11_API");
         Environment.SetEnvironmentVariable("PROJET11_API", "http://127.0.0.1:9/api/");
-        var phone = Phone.Start(output);
-        Assert.True(phone.Until(() => output.ToString().Contains("alert: Warning / GPS,Connexion")));
+        var phone = Start();
+        phone.Do("tab 2");
+        Assert.True(phone.Until(() => Regex.Matches(output.ToString(), "alert: Warning / GPS,Connexion").Count == 3));
+
+        Environment.SetEnvironmentVariable("PROJET11_API", api);
+        Environment.SetEnvironmentVariable("PROJET11_GPS", null);
+        phone.Do("tab 1");
+        phone.Do("tap mze");
+        phone.Do("type numberbuspost 514");
+        phone.Do("click Post");
+        Assert.True(phone.Until(() => Regex.Matches(output.ToString(), "alert: Warning / GPS,Connexion").Count == 4));
+        var post = Tabs(phone).CurrentPage;
+        Assert.True(post.FindByName<Grid>("Grid3").IsVisible);
+        Assert.Equal("514", post.FindByName<Entry>("numberbuspost").Text);
+        Assert.Empty(Rows<Position>());
+        Assert.DoesNotContain("crash:", output.ToString());
     }
 
     [Fact]
@@ -86,6 +105,8 @@ public class JobTests
     {
         void Report(string latitude, DateTime date) => Task.Run(() => new GenericRestClient<Position>().PostAsync(
             new Position { Long = latitude, Lat = "10.18", Date = date, BusId = 3 })).Wait();
+        Report("", DateTime.Now);
+        Report("36,81", DateTime.Now);
         Report("36.81", DateTime.Now);
         Report("36.81", DateTime.Now.AddDays(-1));
         Report("36.90", DateTime.Now);
@@ -95,6 +116,7 @@ public class JobTests
         Assert.True(phone.Until(() => map.Pins.Count == 3));
         Assert.False(phone.Until(() => map.Pins.Count > 3, 1000));
         Assert.Equal("Bus 527", map.Pins[2].Label);
+        Assert.Matches(@"^0:0:\d$", map.Pins[2].Address);
         Assert.Equal(36.81, map.Pins[2].Position.Latitude, 4);
     }
 

@@ -29,11 +29,18 @@ namespace projet11.Views
         {
             base.OnAppearing();
 
-            List<Station> gps = await rest.GetAsync();
+            try
+            {
+                List<Station> gps = await rest.GetAsync();
 
 
 
-            MainListView.ItemsSource = gps;
+                MainListView.ItemsSource = gps;
+            }
+            catch(Exception)
+            {
+                await DisplayAlert("Warning","GPS,Connexion","Cancel");
+            }
 
 
 

@@ -13,8 +13,8 @@ namespace projet11.Views
         public int StationId { get; set; }
         public string Desig { get; set; }
         /// <summary>
-        /// Stored as strings and read with float.Parse on the map page, so they must parse under
-        /// the current culture.
+        /// Stored as strings with a dot as decimal separator; the map page skips a station whose
+        /// coordinates don't parse so.
         /// </summary>
         public string Long { get; set; }
         public string Lat { get; set; }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 using RestClient.Client;
 using Xamarin.Forms.Maps;
@@ -55,110 +56,118 @@ namespace projet11.Views
 
             MainMap.IsShowingUser = true;
 
-            var locator = Plugin.Geolocator.CrossGeolocator.Current;
-            locator.DesiredAccuracy = 30;
+            try
+            {
+                var locator = Plugin.Geolocator.CrossGeolocator.Current;
+                locator.DesiredAccuracy = 30;
 
-            var position = await locator.GetPositionAsync(100000);
-            positionme = position;
-            double l1 = positionme.Latitude;
-            double l2 = positionme.Longitude;
+                var position = await locator.GetPositionAsync(100000);
+                positionme = position;
+                double l1 = positionme.Latitude;
+                double l2 = positionme.Longitude;
 
-            // Centred on the device with a 3 km radius, wider than the 2 km pin cutoff.
-            MainMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.Maps.Position(l1, l2), Distance.FromKilometers(3)));
+                // Centred on the device with a 3 km radius, wider than the 2 km pin cutoff.
+                MainMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.Maps.Position(l1, l2), Distance.FromKilometers(3)));
 
-            List<Station> gps = await rest.GetAsync();
+                List<Station> gps = await rest.GetAsync();
+                // The pins of an earlier appearance go, so none is doubled and no old report stays.
+                MainMap.Pins.Clear();
 
             
-            foreach (Station item in gps)
-            {
-                
-                // float.Parse throws on null, empty or non-numeric text, and the pins after that
-                // point are not added.
-                float lat = float.Parse(item.Long);
-                float lon = float.Parse(item.Lat);
-                // The device position goes through text to match the float parameters of the
-                // distance method.
-                float mylat= float.Parse(l1.ToString());
-                float mylon = float.Parse(l2.ToString());
-                
-                var dist = getDistanceFromLatLonInKm(lat, lon, mylat, mylon);
-                // Only stations within 2 km of the device get a pin.
-                if (dist < 2)
+                foreach (Station item in gps)
                 {
-   
-                    var s = item.Buses;
-                    var stb = "";
-                    foreach (Buse element in s)
-                    {
-                        // Desig values are joined with no separator.
-                        stb = stb + element.Desig ;
-                    }                                       
-                    var pin = new Pin()
-                    {
-                        Position = new Xamarin.Forms.Maps.Position(lat, lon),
-                        Label = "Station"+item.Desig,
-                        Address = "Buses Liste :"+stb
-                    };
-                    // Pins are added without clearing the map, so each appearance adds the same
-                    // pins again.
-                    pin.Clicked += Pin_Clicked;
-                    MainMap.Pins.Add(pin);
-
-                }
-            }
-            List<Position> positions = await rest3.GetAsync();
-            List<Position> posi = (List<Position>)positions;
-            List<Position> pos = posi;
-            List<Buse> buses = await restbus.GetAsync();
-            List<Buse> bus = (List<Buse>)buses;
-            // stbb keeps its value across positions. A position whose BusId matches no bus reuses
-            // the previous name, or an empty one for the first.
-            string stbb = "";
-            foreach (Position itemm in pos)
-            {
-                // When several buses share the BusId, the last one wins.
-                foreach (Buse item2 in bus)
-                {   if(item2.BusId==itemm.BusId)
-                    {
-                        stbb = item2.Desig.ToString();
-                    }                
                 
-                 
-                }             
-             
-                
-                {   float lat = float.Parse(itemm.Long);
-                    float lon = float.Parse(itemm.Lat);
-                    float mylat = float.Parse(l1.ToString());
+                    // A station whose coordinates are not numbers in the invariant format is skipped.
+                    if (!float.TryParse(item.Long, NumberStyles.Float, CultureInfo.InvariantCulture, out float lat) ||
+                        !float.TryParse(item.Lat, NumberStyles.Float, CultureInfo.InvariantCulture, out float lon))
+                        continue;
+                    // The device position goes through text to match the float parameters of the
+                    // distance method.
+                    float mylat= float.Parse(l1.ToString());
                     float mylon = float.Parse(l2.ToString());
-
+                
                     var dist = getDistanceFromLatLonInKm(lat, lon, mylat, mylon);
+                    // Only stations within 2 km of the device get a pin.
                     if (dist < 2)
                     {
-
-                        dpos = itemm.Date;
-                        dnow = DateTime.Now;
-                        // Only reports dated today by local calendar date are shown, so a report
-                        // from just before midnight is dropped after midnight.
-                        if ((dpos.Date == dnow.Date))
+   
+                        var s = item.Buses;
+                        var stb = "";
+                        foreach (Buse element in s)
                         {
-
-                            var pin = new Pin()
-                            {
-                                Position = new Xamarin.Forms.Maps.Position(lat, lon),
-
-                                Label = "Bus " + stbb,
-                                Address = (dpos.Hour - dnow.Hour + 2) + ":" + (-(dpos.Minute - dnow.Minute)) + ":" + (dpos.Second - dnow.Second)
-
-                            };
-                            pin.Clicked += Pin_Clicked;
-                            MainMap.Pins.Add(pin);
-
-                        }
+                            // Desig values are joined with no separator.
+                            stb = stb + element.Desig ;
+                        }                                       
+                        var pin = new Pin()
+                        {
+                            Position = new Xamarin.Forms.Maps.Position(lat, lon),
+                            Label = "Station"+item.Desig,
+                            Address = "Buses Liste :"+stb
+                        };
+                        pin.Clicked += Pin_Clicked;
+                        MainMap.Pins.Add(pin);
 
                     }
                 }
+                List<Position> positions = await rest3.GetAsync();
+                List<Position> posi = (List<Position>)positions;
+                List<Position> pos = posi;
+                List<Buse> buses = await restbus.GetAsync();
+                List<Buse> bus = (List<Buse>)buses;
+                // stbb keeps its value across positions. A position whose BusId matches no bus reuses
+                // the previous name, or an empty one for the first.
+                string stbb = "";
+                foreach (Position itemm in pos)
+                {
+                    // When several buses share the BusId, the last one wins.
+                    foreach (Buse item2 in bus)
+                    {   if(item2.BusId==itemm.BusId)
+                        {
+                            stbb = item2.Desig.ToString();
+                        }                
+                
+                 
+                    }             
+             
+                
+                    {   if (!float.TryParse(itemm.Long, NumberStyles.Float, CultureInfo.InvariantCulture, out float lat) ||
+                            !float.TryParse(itemm.Lat, NumberStyles.Float, CultureInfo.InvariantCulture, out float lon))
+                            continue;
+                        float mylat = float.Parse(l1.ToString());
+                        float mylon = float.Parse(l2.ToString());
 
+                        var dist = getDistanceFromLatLonInKm(lat, lon, mylat, mylon);
+                        if (dist < 2)
+                        {
+
+                            dpos = itemm.Date;
+                            dnow = DateTime.Now;
+                            // Only reports dated today by local calendar date are shown, so a report
+                            // from just before midnight is dropped after midnight.
+                            if ((dpos.Date == dnow.Date))
+                            {
+
+                                var pin = new Pin()
+                                {
+                                    Position = new Xamarin.Forms.Maps.Position(lat, lon),
+
+                                    Label = "Bus " + stbb,
+                                    Address = (dnow - dpos).ToString(@"h\:m\:s")
+
+                                };
+                                pin.Clicked += Pin_Clicked;
+                                MainMap.Pins.Add(pin);
+
+                            }
+
+                        }
+                    }
+
+                }
+            }
+            catch(Exception)
+            {
+                await DisplayAlert("Warning","GPS,Connexion","Cancel");
             }
                
            
