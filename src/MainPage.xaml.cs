@@ -66,9 +66,6 @@ namespace projet11
             // position is posted with UserId 0.
             idme = 0;
             var id1 = Settings.GeneralSettings;
-            var id3 = Guid.NewGuid();
-
-            var id = id3.ToString();
 
 
             try
@@ -104,7 +101,6 @@ namespace projet11
 
                 var locator = Plugin.Geolocator.CrossGeolocator.Current;
                 locator.DesiredAccuracy = 30;
-                var positionme = positionme2;
                 // Waits up to 100000 ms for a fix at the 30 m accuracy asked for above.
                 var position = await locator.GetPositionAsync(100000);
                 positionme2 = position;
@@ -121,7 +117,7 @@ namespace projet11
                 locat.Lat = l2.ToString(CultureInfo.InvariantCulture);
 
                 // Time and Date both get the same local timestamp. The map page filters on Date.
-                DateTime x = (DateTime.Now);
+                DateTime x = DateTime.Now;
                 locat.Time = x;
                 locat.Date = x;
 

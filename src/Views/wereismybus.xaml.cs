@@ -110,17 +110,14 @@ namespace projet11.Views
                     }
                 }
                 List<Position> positions = await rest3.GetAsync();
-                List<Position> posi = (List<Position>)positions;
-                List<Position> pos = posi;
                 List<Buse> buses = await restbus.GetAsync();
-                List<Buse> bus = (List<Buse>)buses;
                 // stbb keeps its value across positions. A position whose BusId matches no bus reuses
                 // the previous name, or an empty one for the first.
                 string stbb = "";
-                foreach (Position itemm in pos)
+                foreach (Position itemm in positions)
                 {
                     // When several buses share the BusId, the last one wins.
-                    foreach (Buse item2 in bus)
+                    foreach (Buse item2 in buses)
                     {   if(item2.BusId==itemm.BusId)
                         {
                             stbb = item2.Desig.ToString();
