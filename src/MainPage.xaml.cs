@@ -16,9 +16,9 @@ namespace projet11
         public int idme = 0;
         public string pointnum;
 
-        public Plugin.Geolocator.Abstractions.Position positionme2;
+        public Plugin.Geolocator.Abstractions.Position positionme;
         GenericRestClient<Client> rest = new GenericRestClient<Client>();
-        GenericRestClient<Position> rest2 = new GenericRestClient<Position>();
+        GenericRestClient<Position> restposition = new GenericRestClient<Position>();
 
 
 
@@ -65,7 +65,7 @@ namespace projet11
             // Reset so an id from an earlier post does not carry over. If no client matches, the
             // position is posted with UserId 0.
             idme = 0;
-            var id1 = Settings.GeneralSettings;
+            var key1 = Settings.GeneralSettings;
 
 
             try
@@ -79,7 +79,7 @@ namespace projet11
                 {
 
 
-                    if (item.key1.ToString() == id1)
+                    if (item.key1.ToString() == key1)
                     {
                         i = i + 1;
                         idme = item.ClientId;
@@ -103,12 +103,12 @@ namespace projet11
                 locator.DesiredAccuracy = 30;
                 // Waits up to 100000 ms for a fix at the 30 m accuracy asked for above.
                 var position = await locator.GetPositionAsync(100000);
-                positionme2 = position;
+                positionme = position;
 
 
 
-                double l1 = positionme2.Latitude;
-                double l2 = positionme2.Longitude;
+                double l1 = positionme.Latitude;
+                double l2 = positionme.Longitude;
 
 
 
@@ -128,7 +128,7 @@ namespace projet11
                 if (b == 514)
                 {
                     locat.BusId = 1;
-                    await rest2.PostAsync(locat);
+                    await restposition.PostAsync(locat);
                     numberbuspost.Placeholder = " Number of Bus";
 
 
@@ -137,7 +137,7 @@ namespace projet11
                 else if (b == 527)
                 {
                     locat.BusId = 3;
-                    await rest2.PostAsync(locat);
+                    await restposition.PostAsync(locat);
                     numberbuspost.Placeholder = " Number of Bus";
 
                 }

@@ -17,9 +17,9 @@ namespace projet11
 	{
         public int idme;
         public string pointnum;
-        public Plugin.Geolocator.Abstractions.Position positionme2;
+        public Plugin.Geolocator.Abstractions.Position positionme;
         GenericRestClient<projet11.Views.Client> rest = new GenericRestClient<projet11.Views.Client>();
-        GenericRestClient<projet11.Views.Position> rest2 = new GenericRestClient<projet11.Views.Position>();
+        GenericRestClient<projet11.Views.Position> restposition = new GenericRestClient<projet11.Views.Position>();
         public Page1()
 		{
 			InitializeComponent ();
@@ -80,14 +80,14 @@ namespace projet11
                progress1.Progress += 0.1;
                if (progress1.Progress > 0.9)
                {
-                    TabbedPage tabbedPage10 = new TabbedPage
+                    TabbedPage tabbedPage = new TabbedPage
                     {                      
                       BarBackgroundColor = Color.FromHex("#3189C8")
                     };
-                    tabbedPage10.Children.Add(new wereismybus());                    
-                    tabbedPage10.Children.Add(new MainPage());
-                    tabbedPage10.Children.Add(new Gps());                    
-                    NavigationPage main = new NavigationPage(tabbedPage10);
+                    tabbedPage.Children.Add(new wereismybus());                    
+                    tabbedPage.Children.Add(new MainPage());
+                    tabbedPage.Children.Add(new Gps());                    
+                    NavigationPage main = new NavigationPage(tabbedPage);
                     NavigationPage.SetHasNavigationBar(main.CurrentPage, false);
                     Application.Current.MainPage = main;
                     Navigation.PopToRootAsync();

@@ -31,11 +31,11 @@ namespace projet11.Views
 
             try
             {
-                List<Station> gps = await rest.GetAsync();
+                List<Station> stations = await rest.GetAsync();
 
 
 
-                MainListView.ItemsSource = gps;
+                MainListView.ItemsSource = stations;
             }
             catch(Exception)
             {

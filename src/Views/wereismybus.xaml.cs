@@ -13,7 +13,7 @@ namespace projet11.Views
         public DateTime dpos;
         public DateTime dnow;
         GenericRestClient<Station> rest = new GenericRestClient<Station>();
-        GenericRestClient<Position> rest3 = new GenericRestClient<Position>();
+        GenericRestClient<Position> restposition = new GenericRestClient<Position>();
         GenericRestClient<Buse> restbus = new GenericRestClient<Buse>();
         public wereismybus()
         {
@@ -69,12 +69,12 @@ namespace projet11.Views
                 // Centred on the device with a 3 km radius, wider than the 2 km pin cutoff.
                 MainMap.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.Maps.Position(l1, l2), Distance.FromKilometers(3)));
 
-                List<Station> gps = await rest.GetAsync();
+                List<Station> stations = await rest.GetAsync();
                 // The pins of an earlier appearance go, so none is doubled and no old report stays.
                 MainMap.Pins.Clear();
 
             
-                foreach (Station item in gps)
+                foreach (Station item in stations)
                 {
                 
                     // A station whose coordinates are not numbers in the invariant format is skipped.
@@ -109,7 +109,7 @@ namespace projet11.Views
 
                     }
                 }
-                List<Position> positions = await rest3.GetAsync();
+                List<Position> positions = await restposition.GetAsync();
                 List<Buse> buses = await restbus.GetAsync();
                 // stbb keeps its value across positions. A position whose BusId matches no bus reuses
                 // the previous name, or an empty one for the first.
