@@ -14,12 +14,12 @@ using Xunit;
 // Each test runs the app on the phone stand-in against a server stand-in of its own, with a new
 // settings file, a GPS fix near the data file's stations Barcelone and Passage (Ariana is far) and a
 // culture with a decimal comma.
-public class JobTests
+public class AppTests
 {
     static int port = 5180;
     readonly StringWriter output = new();
 
-    public JobTests()
+    public AppTests()
     {
         var url = $"http://127.0.0.1:{++port}";
         Environment.SetEnvironmentVariable("PROJET11_API", url + "/api/");
